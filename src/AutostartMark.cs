@@ -1,0 +1,4 @@
+namespace TaldeVan
+{
+    public enum AutostartMark { None, Pending, Done }
+}
