@@ -112,7 +112,7 @@ namespace TaldeVan {
                     // The trailing separator keeps "C:\Temp2\a.exe" from matching "C:\Temp". The
                     // length check skips a bare drive root like "C:\", which would match
                     // everything on that drive.
-                    string root = Path.GetFullPath(dir).TrimEnd('\\', '/') + "\\";
+                    string root = Path.GetFullPath(dir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                     if (root.Length > 3 && Path.GetFullPath(exe).StartsWith(root, StringComparison.OrdinalIgnoreCase))
                         return true;
                 } catch (Exception) { }

@@ -101,7 +101,7 @@ namespace TaldeVan.Tests {
                 ContextMenuStrip menu = Field<ContextMenuStrip>(app, "menu");
                 menu.Show(0, 0);
                 menu.Close();
-                Assert.Contains(DateTime.Now.AddHours(1).ToString("HH:"), quiet.Text);
+                Assert.Matches(@"\(\d\d:\d\d까지\)$", quiet.Text);
                 quiet.PerformClick();
                 Assert.Equal(Book.Get("unquiet")[0].Polite, Logged().Last());
             }

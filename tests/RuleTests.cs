@@ -56,6 +56,8 @@ namespace TaldeVan.Tests {
             Assert.False(AutostartDefault.Apply(Settings.Load(path), true, false, () => false, enable));
             Assert.Equal(1, enabled);
 
+            Assert.True(AutostartDefault.InTemp(Path.Combine(dir, "TaldeVan.exe"), AutostartDefault.TempDirs()));
+            Assert.False(AutostartDefault.InTemp(dir + "2" + Path.DirectorySeparatorChar + "TaldeVan.exe", new[] { dir }));
             string temp = Path.Combine(dir, "temp.ini");
             Assert.False(AutostartDefault.Apply(Settings.Load(temp), true, true, () => false, enable));
             Assert.Equal(AutostartMark.Pending, Settings.Load(temp).AutostartState);
