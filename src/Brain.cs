@@ -209,7 +209,7 @@ namespace TaldeVan {
             }
 
             if (sit != null) {
-                double here0;
+                double leftTime;
                 if (sit.Key != curKey) {
                     // A leave time is kept only for a counted visit, so a brief pass-through
                     // cannot extend the grace of a return.
@@ -218,7 +218,7 @@ namespace TaldeVan {
                     arrivalRaised = false;
                     // A return within Grace is the same visit. Leaving at 100 and returning at 350
                     // adds no count.
-                    arrivalCounted = sit.Silent || (leftAt.TryGetValue(sit.Key, out here0) && now - here0 <= Grace);
+                    arrivalCounted = sit.Silent || (leftAt.TryGetValue(sit.Key, out leftTime) && now - leftTime <= Grace);
                 }
                 string day = clock.ToString("yyyyMMdd");
                 // A new day clears counts and leave times, so the current app is counted again
@@ -257,8 +257,8 @@ namespace TaldeVan {
             if (now < backUntil) {
                 // The welcome is tried once and cleared even when no line exists.
                 backUntil = double.NegativeInfinity;
-                Remark back0 = Say("back", null);
-                if (back0 != null) return Spoke(back0, now);
+                Remark back = Say("back", null);
+                if (back != null) return Spoke(back, now);
             }
 
             // Each time slot is announced once per day.
@@ -275,22 +275,22 @@ namespace TaldeVan {
             }
 
             // Milestones for staying.
-            Stay here1 = StayOf(sit.Key);
-            int n1 = here1.Next;
-            while (here1.Active >= Milestone(n1)) n1++;
+            Stay stay = StayOf(sit.Key);
+            int next = stay.Next;
+            while (stay.Active >= Milestone(next)) next++;
             // If the user is absent and the app is not passive, Next stays put and the milestone
             // waits.
-            if (n1 > here1.Next && (present || sit.Passive)) {
-                here1.Next = n1;
-                double got = Milestone(n1 - 1);
-                string skind = "stay";
+            if (next > stay.Next && (present || sit.Passive)) {
+                stay.Next = next;
+                double got = Milestone(next - 1);
+                string stayKind = "stay";
                 string s = null;
                 if (got >= LongFrom && rng.NextDouble() < LongChance) {
                     s = PickTemplate("long", sit);
-                    if (s != null) skind = "long";
+                    if (s != null) stayKind = "long";
                 }
                 if (s == null) s = PickTemplate("stay", sit);
-                Remark m = Make(skind, s, sit, Wording.Duration(got), null);
+                Remark m = Make(stayKind, s, sit, Wording.Duration(got), null);
                 if (m != null) return Spoke(m, now);
             }
 
@@ -331,18 +331,18 @@ namespace TaldeVan {
                     enterPending = false;
                     double at;
                     if (!enterAt.TryGetValue(sit.Key, out at) || now - at >= EnterCooldown) {
-                        Remark lv = null;
+                        Remark arrival = null;
                         int visitsToday = Visits(sit.Key);
                         if (IsLate(clock) && rng.NextDouble() < LateChance)
-                            lv = Make("late", PickTemplate("late", sit), sit, null, null);
+                            arrival = Make("late", PickTemplate("late", sit), sit, null, null);
                         // A return remark only fits an arrival counted on this visit, not one that
                         // resumed within Grace.
-                        if (lv == null && arrivalRaised && visitsToday >= AgainFrom && rng.NextDouble() < AgainChance)
-                            lv = Make("again", PickTemplate("again", sit), sit, null, visitsToday.ToString());
-                        if (lv == null)
-                            lv = Make("enter", PickTemplate("enter", sit), sit, null, null);
+                        if (arrival == null && arrivalRaised && visitsToday >= AgainFrom && rng.NextDouble() < AgainChance)
+                            arrival = Make("again", PickTemplate("again", sit), sit, null, visitsToday.ToString());
+                        if (arrival == null)
+                            arrival = Make("enter", PickTemplate("enter", sit), sit, null, null);
                         // The cooldown starts only when something was said.
-                        if (lv != null) { enterAt[sit.Key] = now; return Spoke(lv, now); }
+                        if (arrival != null) { enterAt[sit.Key] = now; return Spoke(arrival, now); }
                     }
                 }
             }
