@@ -64,10 +64,10 @@ namespace TaldeVan {
     }
     static Situation SilentOne() { return new Situation { Key = "silent", Pool = "silent", App = "", Silent = true }; }
     static Category BestSite(string page) {
-      Category best = null; int at = -1; int end = page.TrimEnd().Length; int found;
+      Category best = null; int at = -1; int end = page.TrimEnd().Length;
       foreach (Category c in Categories.All)
         foreach (string s in c.Sites) {
-          found = Wording.FindWord(page, s);
+          int found = Wording.FindWord(page, s);
           if (found != end && Array.IndexOf(TailOnlySites, s) >= 0) continue;
           if (found > at) { at = found; best = c; }
         }
@@ -82,7 +82,7 @@ namespace TaldeVan {
     }
     static string Shorten(string s) {
       s = (s ?? "").Trim();
-      return s.Length <= MaxAppName ? s : s.Substring(0, 23).TrimEnd() + "…";
+      return s.Length <= MaxAppName ? s : s.Substring(0, MaxAppName - 1).TrimEnd() + "…";
     }
 
     public static Situation Classify(string rawProc, string cls, string rawTitle, string appLabel) {
