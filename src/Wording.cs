@@ -16,7 +16,7 @@ namespace TaldeVan
             // 표시는 내림으로 센다.
             // 아직 1분이 안 됐다면 "0분" 대신 "1분"으로 둔다.
             // 나누기의 작은 오차로 한 분이 모자라게 세지 않도록 아주 작은 값을 더한다.
-            double minute = System.Math.Floor(seconds / 60 + 1e-9);
+            double minute = Math.Floor(seconds / 60 + 1e-9);
             // Under a minute still reads as one minute, so a remark never says zero minutes, e.g.
             // 30 s gives "1분".
             if (minute < 1) minute = 1;
@@ -47,7 +47,7 @@ namespace TaldeVan
         {
             // This is the full range of composed Hangul syllables. Each vowel group has 28 slots,
             // and slot 0 means no final, so '가' (U+AC00) has none.
-            if ((c >= '\uAC00' && c <= '\uD7A3'))
+            if (c >= '\uAC00' && c <= '\uD7A3')
                 return (c - 0xAC00) % 28 != 0;
             if (c >= '0' && c <= '9') return "013678".IndexOf(c) >= 0;
             return "lmnLMN".IndexOf(c) >= 0;
@@ -110,25 +110,25 @@ namespace TaldeVan
                     // "(/를)" stays text.
                     if (slash > 0 && slash == inside.LastIndexOf('/'))
                     {
-                        string second = inside.Substring(0, slash);
-                        string third = inside.Substring(slash + 1);
+                        string finalForm = inside.Substring(0, slash);
+                        string plainForm = inside.Substring(slash + 1);
                         char prev = LastLetter(sb);
-                        if (prev != '\0' && IsParticle(second) && IsParticle(third))
+                        if (prev != '\0' && IsParticle(finalForm) && IsParticle(plainForm))
                         {
                             // 받침 있는 쪽의 조사가 뒤에 적혀 있으면 앞으로 돌린다.
-                            if (StartsLikeFinalForm(third) && !StartsLikeFinalForm(second))
+                            if (StartsLikeFinalForm(plainForm) && !StartsLikeFinalForm(finalForm))
                             {
-                                // After this swap, `second` is the after-final form whenever
+                                // After this swap, `finalForm` is the after-final form whenever
                                 // exactly one side starts like one. If both or neither do, the
                                 // written order is kept.
-                                string swap = second; second = third; third = swap;
+                                string swap = finalForm; finalForm = plainForm; plainForm = swap;
                             }
                             // (으로/로)는 앞 말의 받침이 ㄹ이면 '로'를 쓴다.
                             bool hasFinal = HasFinal(prev);
-                            // This relies on the swap above, so `second` here is the form that
+                            // This relies on the swap above, so `finalForm` here is the form that
                             // follows a final.
-                            if (hasFinal && second[0] == '\uC73C' && FinalIsRieul(prev)) hasFinal = false;
-                            sb.Append(hasFinal ? second : third);
+                            if (hasFinal && finalForm[0] == '\uC73C' && FinalIsRieul(prev)) hasFinal = false;
+                            sb.Append(hasFinal ? finalForm : plainForm);
                             i = close + 1;
                             continue;
                         }
