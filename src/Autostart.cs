@@ -7,11 +7,11 @@ namespace TaldeVan {
     // Failure anywhere reads as "could not check", so a locked registry or a
     // policy that blocks writes never blocks startup.
     public static class Autostart {
+        const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         /// <summary>
         /// The value name is shared by Set, HasValue and IsEnabled, so renaming it leaves any value
         /// written under the old name in place.
         /// </summary>
-        const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         const string ValueName = "TaldeVan";
 
         // Whether any value currently holds the name. A registry that cannot be
@@ -100,7 +100,7 @@ namespace TaldeVan {
         // Turns the switch ON only on a first run, only when the mark could be
         // saved, and never over a value that is already there.
         public static bool ShouldEnable(bool firstRun, bool markSaved, bool runValueExists) {
-            return firstRun && markSaved != false && !runValueExists;
+            return firstRun && markSaved && !runValueExists;
         }
 
         // Whether this copy is running out of one of the given temp folders.

@@ -33,7 +33,7 @@ namespace TaldeVan {
     }
     public IList<Line> Get(string key) {
       List<Line> list;
-      return key != null && pools.TryGetValue(key, out list) ? (IList<Line>)list : (IList<Line>)new Line[0];
+      return key != null && pools.TryGetValue(key, out list) ? (IList<Line>)list : new Line[0];
     }
     public bool Has(string key) { return Get(key).Count > 0; }
 
