@@ -200,7 +200,7 @@ namespace TaldeVan
 
             ToolStripMenuItem corner = Item(menu.Items, "말풍선 위치", null);
             string[] cornerNames = { "오른쪽 아래", "왼쪽 아래", "오른쪽 위", "왼쪽 위" };
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < cornerItems.Length; i++)
             {
                 // The corner is copied per iteration so each handler keeps its own value instead
                 // of the shared loop variable.
@@ -227,7 +227,7 @@ namespace TaldeVan
             rareItem.Checked = settings.Pace == Pace.Rare;
             normalItem.Checked = settings.Pace == Pace.Normal;
             oftenItem.Checked = settings.Pace == Pace.Often;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < cornerItems.Length; i++)
                 cornerItems[i].Checked = (int)settings.Corner == i;
             bool quiet = DateTime.Now < quietUntil;
             quietItem.Checked = quiet;
