@@ -8,7 +8,7 @@ namespace TaldeVan {
   // enough to read, fades out and hides. One window is reused for every remark.
   internal sealed class BubbleWindow : Form {
     const int WS_EX_LAYERED = 0x00080000, WS_EX_TOOLWINDOW = 0x00000080, WS_EX_NOACTIVATE = 0x08000000;
-    const int FadeInMs = 200, FadeOutMs = 400, Margin0 = 12;
+    const int FadeInMs = 200, FadeOutMs = 400, EdgeMargin = 12;
 
     readonly LayeredSurface surface = new LayeredSurface();
     readonly Timer fade = new Timer();
@@ -44,7 +44,7 @@ namespace TaldeVan {
       surface.Graphics.Clear(Color.Transparent);
       BubblePainter.Paint(surface.Graphics, text, size, scale, light);
 
-      int margin = (int)(Margin0 * scale);
+      int margin = (int)(EdgeMargin * scale);
       bool left = corner == Corner.BottomLeft || corner == Corner.TopLeft;
       bool top = corner == Corner.TopRight || corner == Corner.TopLeft;
       Bounds = new Rectangle(left ? work.Left + margin : work.Right - margin - size.Width,
